@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using wcfDuplex.Model;
+
+namespace wcfDuplex.Classes
+{
+    public static class TrainServiceRunner
+    {
+        static object myLock;
+
+        static List<IDuplexServiceClient> clients;
+
+        static TrainServiceRunner()
+        {
+            myLock = new object();
+            clients = new List<IDuplexServiceClient>();
+        }
+
+        /// <summary>
+        /// Pushes the same list to every registered client while holding the lock.
+        /// </summary>
+        public static void watcher_Changed(List<Author> DelayedTrains)
+        {
+            try
+            {
+                lock (myLock)
+                {
+                    foreach (IDuplexServiceClient client in clients)
+                    {
+                        client.SendTrainDelay(DelayedTrains);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Duplicate channels are not filtered, and none are ever removed.
+        /// </summary>
+        public static void Register(IDuplexServiceClient client)
+        {
+            lock (myLock)
+            {
+                clients.Add(client);
+            }
+        }
+
+        public static void Dispose()
+        {
+        }
+    }
+}
