@@ -24,7 +24,7 @@ namespace wcfDuplex
         {
             authors = new List<Author>();
 
-            string connectionStr = "Data Source=DEVELOPER-PC;Initial Catalog=dependencyDB;Integrated Security=True;Timeout=10";
+            string connectionStr = System.Configuration.ConfigurationManager.ConnectionStrings["dependencyDBConnectionString"].ConnectionString;
             string sProcedureName = "SelectCredentialsWithinDOBRange";
 
             if (CheckUserPermissions() == true)

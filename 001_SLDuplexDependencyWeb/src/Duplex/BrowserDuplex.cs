@@ -50,7 +50,7 @@ namespace SLDuplexDependency.Web.Duplex
             employees = new ObservableCollection<Employee>();
 
             // The connection string to the database.
-            string connString = "Data Source=DEVELOPER-PC;Initial Catalog=dependencyDB;Integrated Security=True;Timeout=10";
+            string connString = System.Configuration.ConfigurationManager.ConnectionStrings["dependencyDBConnectionString"].ConnectionString;
             // Store the name of the stored procedure.
             string selectProc = "SelectCredentialsWithinDOBRange";
 
