@@ -26,7 +26,8 @@ namespace Backend.Tests
         public Server()
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backend.exe");
-            connectionString = ConfigurationManager.OpenExeConfiguration(exe).ConnectionStrings.ConnectionStrings["dependencyDBConnectionString"].ConnectionString;
+            connectionString = ConfigurationManager.OpenExeConfiguration(exe).ConnectionStrings.ConnectionStrings["dependencyDBConnectionString"].ConnectionString
+                + ";Enlist=false"; // Mono's WCF client leaves an ambient transaction that Npgsql would join.
             Execute("DELETE FROM dbo.Credentials");
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             string line;
