@@ -26,7 +26,7 @@ namespace Backend.Tests
             DateTime dob1 = new DateTime(2010, 3, 4), dob2 = new DateTime(2010, 11, 30);
             int id1 = server.Insert("Ann", dob1), id2 = server.Insert("Bob", dob2);
             server.Insert("Cid", new DateTime(2011, 1, 1));
-            IBrowserDuplex audit = new ChannelFactory<IBrowserDuplex>(Server.Binding, server.Address("BrowserDuplex")).CreateChannel();
+            IBrowserDuplex audit = server.Audit();
             var employees = audit.GetEmployeeList(new DateTime(2010, 1, 1), new DateTime(2010, 12, 31));
             ((ICommunicationObject)audit).Abort();
             Assert.Equal(new[] { id1 + " Ann Ann Second Ann Road " + dob1, id2 + " Bob Bob Second Bob Road " + dob2 },
@@ -51,7 +51,7 @@ namespace Backend.Tests
         {
             using (Subscriber subscriber = new Subscriber(server))
             {
-                IBrowserDuplex audit = new ChannelFactory<IBrowserDuplex>(Server.Binding, server.Address("BrowserDuplex")).CreateChannel();
+                IBrowserDuplex audit = server.Audit();
                 audit.GetEmployeeList(new DateTime(2014, 1, 1), new DateTime(2014, 12, 31));
                 ((ICommunicationObject)audit).Abort();
                 string name = "Fay" + Guid.NewGuid().ToString("N");

@@ -18,7 +18,7 @@ namespace Backend.Tests
 
         void SendTriggerAuditData(string data)
         {
-            IBrowserDuplex audit = new ChannelFactory<IBrowserDuplex>(Server.Binding, server.Address("BrowserDuplex")).CreateChannel();
+            IBrowserDuplex audit = server.Audit();
             audit.SendTriggerAuditData(data);
             ((ICommunicationObject)audit).Abort();
         }

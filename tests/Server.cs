@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using Npgsql;
+using SLDuplexDependency.Web.Duplex;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,6 +47,14 @@ namespace Backend.Tests
         public EndpointAddress Address(string service)
         {
             return new EndpointAddress(addresses.Single(a => a.EndsWith("/" + service)));
+        }
+
+        /// <summary>
+        /// A client of DBAudit, the contract of BrowserDuplex.
+        /// </summary>
+        public IBrowserDuplex Audit()
+        {
+            return new ChannelFactory<IBrowserDuplex>(Binding, Address("BrowserDuplex")).CreateChannel();
         }
 
         /// <summary>
