@@ -97,10 +97,7 @@ namespace Backend.Tests
 
             public Author WaitFor(string firstName)
             {
-                List<Author> authors;
-                while (received.TryTake(out authors, 15000))
-                    if (authors.Any(a => a.FirstName == firstName)) return authors.Single(a => a.FirstName == firstName);
-                throw new TimeoutException(firstName + " was not pushed");
+                return Server.WaitFor(received, authors => authors.Any(a => a.FirstName == firstName)).Single(a => a.FirstName == firstName);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
@@ -55,6 +56,17 @@ namespace Backend.Tests
         public IBrowserDuplex Audit()
         {
             return new ChannelFactory<IBrowserDuplex>(Binding, Address("BrowserDuplex")).CreateChannel();
+        }
+
+        /// <summary>
+        /// Waits for the first push that matches, passing over the others.
+        /// </summary>
+        public static T WaitFor<T>(BlockingCollection<T> received, Func<T, bool> match)
+        {
+            T item;
+            while (received.TryTake(out item, 15000))
+                if (match(item)) return item;
+            throw new TimeoutException("nothing matching was pushed");
         }
 
         /// <summary>

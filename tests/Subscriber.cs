@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using SLDuplexDependency.Web.DBNotificationService;
-using Xunit;
 
 namespace Backend.Tests
 {
@@ -42,15 +40,9 @@ namespace Backend.Tests
             Thread.Sleep(500);
         }
 
-        /// <summary>
-        /// Waits for the first push that matches, passing over the others.
-        /// </summary>
         public string WaitFor(Func<string, bool> match)
         {
-            string data;
-            while (Received.TryTake(out data, 15000))
-                if (match(data)) return data;
-            throw new TimeoutException("nothing matching was pushed");
+            return Server.WaitFor(Received, match);
         }
 
         /// <summary>
