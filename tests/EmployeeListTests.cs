@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using SLDuplexDependency.Web.Duplex;
 using wcfDuplex;
 using wcfDuplex.Model;
@@ -58,6 +59,7 @@ namespace Backend.Tests
                 server.Insert(name, new DateTime(2015, 5, 5));
                 string xml = subscriber.WaitFor(d => d.Contains(name));
                 Assert.Contains("<FirstName>" + name + "</FirstName>", xml);
+                Assert.StartsWith("<?xml", xml, StringComparison.Ordinal);
                 Assert.Contains("<ArrayOfEmployee", xml);
             }
         }
@@ -65,6 +67,11 @@ namespace Backend.Tests
         [Fact]
         public void DuplexChangeSendsTheReloadedListToConnectedClients()
         {
+            Client gone = new Client(server);
+            gone.Service.Connect("gone");
+            Thread.Sleep(500); // Connect is one-way: this gives the service time to take it.
+            ((ICommunicationObject)gone.Service).Abort();
+            Thread.Sleep(500); // Mono's service host can lose a connection made while it drops one.
             Client client = new Client(server);
             client.Service.Connect("test");
             client.Service.GetEmployeeList(new DateTime(2016, 1, 1), new DateTime(2016, 12, 31));

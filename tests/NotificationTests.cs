@@ -27,6 +27,9 @@ namespace Backend.Tests
         public void TriggerAuditDataReachesEverySubscriber()
         {
             string data = Guid.NewGuid().ToString();
+            // The service is never told of a dropped channel: it stays listed ahead of at least one of the others.
+            ((ICommunicationObject)new Subscriber(server).Service).Abort();
+            Thread.Sleep(500); // Mono's service host can lose a connection made while it drops one.
             using (Subscriber first = new Subscriber(server))
             using (Subscriber second = new Subscriber(server))
             {

@@ -12,8 +12,6 @@ namespace wcfDuplex
 {
     public class Duplex : IDuplexService
     {
-        List<Author> authors;
-
         public void Connect(string id)
         {
             IDuplexServiceClient client = OperationContext.Current.GetCallbackChannel<IDuplexServiceClient>();
@@ -22,7 +20,7 @@ namespace wcfDuplex
 
         public List<Author> GetEmployeeList(DateTime startDate, DateTime endDate)
         {
-            authors = new List<Author>();
+            List<Author> authors = new List<Author>();
 
             string connectionStr = System.Configuration.ConfigurationManager.ConnectionStrings["dependencyDBConnectionString"].ConnectionString;
             string sProcedureName = "SelectCredentialsWithinDOBRange";

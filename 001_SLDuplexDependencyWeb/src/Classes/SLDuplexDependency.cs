@@ -31,6 +31,7 @@ namespace SLDuplexDependency.Web.Classes
     internal static class SilverlightClientsList
     {
         private static Dictionary<string, IDBNotificationCallbackContract> clients = new Dictionary<string, IDBNotificationCallbackContract>();
+        private static object syncRoot = new object();
 
         public static bool IsClientConnected(string clientId)
         {
@@ -39,7 +40,7 @@ namespace SLDuplexDependency.Web.Classes
         }
         public static IEnumerable<IDBNotificationCallbackContract> GetCallbackChannels()
         {
-            return clients.Select(c => c.Value);
+            lock (syncRoot) return clients.Select(c => c.Value).ToList();
         }
         public static IDBNotificationCallbackContract GetCallbackChannel(string clientId)
         {
@@ -50,7 +51,7 @@ namespace SLDuplexDependency.Web.Classes
         public static void AddCallbackChannel(string clientId, IDBNotificationCallbackContract callbackChannel)
         {
             if (clients.Where(c => c.Key == clientId).Count() == 0)
-                lock (new object())
+                lock (syncRoot)
                 {
                     if (clients.Where(c => c.Key == clientId).Count() == 0)
                         clients.Add(clientId, callbackChannel);
@@ -60,7 +61,7 @@ namespace SLDuplexDependency.Web.Classes
         {
             Guard.ArgumentNotNullOrEmptyString(clientId, "clientId");
             if (clients.Where(c => c.Key == clientId).Count() > 0)
-                lock (new object())
+                lock (syncRoot)
                 {
                     if (clients.Where(c => c.Key == clientId).Count() > 0)
                         return clients.Remove(clientId);

@@ -172,7 +172,11 @@ namespace SLDuplexDependency.Web.Duplex
                 lock (syncRoot)
                 {
                     IEnumerable<IDBNotificationCallbackContract> connectedClients = SilverlightClientsList.GetCallbackChannels();
-                    connectedClients.ToList().ForEach(c => c.SendNotificationToClients(data));
+                    connectedClients.ToList().ForEach(c =>
+                    {
+                        try { c.SendNotificationToClients(data); }
+                        catch (Exception) { }
+                    });
                 }
             }
         }
@@ -188,7 +192,7 @@ namespace SLDuplexDependency.Web.Duplex
                 string result = null;
                 MemoryStream writer = new MemoryStream();
                 XmlSerializer ser = new XmlSerializer(typeof(ObservableCollection<Employee>));
-                XmlTextWriter xtw = new XmlTextWriter(writer, Encoding.UTF8);
+                XmlTextWriter xtw = new XmlTextWriter(writer, new UTF8Encoding(false));
                 ser.Serialize(xtw, collEmployee);
                 writer = xtw.BaseStream as MemoryStream;
 

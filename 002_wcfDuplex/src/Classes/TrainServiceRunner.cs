@@ -25,9 +25,10 @@ namespace wcfDuplex.Classes
             {
                 lock (myLock)
                 {
-                    foreach (IDuplexServiceClient client in clients)
+                    foreach (IDuplexServiceClient client in clients.ToArray())
                     {
-                        client.SendTrainDelay(DelayedTrains);
+                        try { client.SendTrainDelay(DelayedTrains); }
+                        catch (Exception) { clients.Remove(client); }
                     }
                 }
             }
@@ -37,7 +38,7 @@ namespace wcfDuplex.Classes
         }
 
         /// <summary>
-        /// Duplicate channels are not filtered, and none are ever removed.
+        /// Duplicate channels are not filtered; a channel is removed when a push to it fails.
         /// </summary>
         public static void Register(IDuplexServiceClient client)
         {
