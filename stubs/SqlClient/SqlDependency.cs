@@ -35,7 +35,8 @@ namespace System.Data.SqlClient
             lock (sync)
             {
                 if (listeners.ContainsKey(connectionString)) return false;
-                NpgsqlConnection connection = new NpgsqlConnection(connectionString);
+                // Mono's TLS stream reports Wait's timeout as a failed read, so the listener does without TLS.
+                NpgsqlConnection connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connectionString) { SslMode = SslMode.Disable }.ConnectionString);
                 connection.Open();
                 connection.Notification += (sender, e) => Fire(e.Payload);
                 using (NpgsqlCommand listen = new NpgsqlCommand("LISTEN " + Channel, connection)) listen.ExecuteNonQuery();
