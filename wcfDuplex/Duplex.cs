@@ -59,7 +59,7 @@ namespace wcfDuplex
                     // variable is not used.
                     foreach (var row in reader)
                     {
-                        Author ua = new Author()
+                        Author author = new Author()
                         {
                             ID = (int)reader["id"],
                             FirstName = reader["firstName"].ToString(),
@@ -67,7 +67,7 @@ namespace wcfDuplex
                             Address = reader["address"].ToString(),
                             DOB = Convert.ToDateTime(reader["dob"]).ToShortDateString()
                         };
-                        authors.Add(ua);
+                        authors.Add(author);
                     }
                 }
             }
@@ -97,8 +97,8 @@ namespace wcfDuplex
             // A change reloads a fixed window, from 20 years ago to one year ahead, not the range
             // the client asked for. This call also creates a new dependency, so notifications keep
             // coming.
-            List<Author> delays = GetEmployeeList(DateTime.Now.AddYears(-20), DateTime.Now.AddYears(1));
-            TrainServiceRunner.watcher_Changed(delays);
+            List<Author> authors = GetEmployeeList(DateTime.Now.AddYears(-20), DateTime.Now.AddYears(1));
+            TrainServiceRunner.SendToClients(authors);
 
             SqlDependency dependency = sender as SqlDependency;
             // A notification fires only once per dependency. Unsubscribing a new delegate of the

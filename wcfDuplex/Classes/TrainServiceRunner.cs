@@ -19,7 +19,7 @@ namespace wcfDuplex.Classes
         /// <summary>
         /// Pushes the same list to every registered client while holding the lock.
         /// </summary>
-        public static void watcher_Changed(List<Author> DelayedTrains)
+        public static void SendToClients(List<Author> authors)
         {
             try
             {
@@ -27,7 +27,7 @@ namespace wcfDuplex.Classes
                 {
                     foreach (IDuplexServiceClient client in clients.ToArray())
                     {
-                        try { client.SendTrainDelay(DelayedTrains); }
+                        try { client.SendTrainDelay(authors); }
                         catch (Exception) { clients.Remove(client); }
                     }
                 }
