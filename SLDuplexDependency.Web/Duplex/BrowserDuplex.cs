@@ -59,10 +59,10 @@ namespace SLDuplexDependency.Web.Duplex
 
             employees = new ObservableCollection<Employee>();
 
-            // Start SqlDependancy using our Connection String.
+            // Start SqlDependency using our Connection String.
             // The start command also creates the queueing infrastructure in the database 
             // if it does not already exist.
-            bool sqlDependency = SqlDependency.Start(connString);
+            SqlDependency.Start(connString);
 
             // Create the connection.
             using (SqlConnection conn = new SqlConnection(connString))
@@ -189,15 +189,12 @@ namespace SLDuplexDependency.Web.Duplex
         {
             try
             {
-                string result = null;
-                MemoryStream writer = new MemoryStream();
+                MemoryStream stream = new MemoryStream();
                 XmlSerializer ser = new XmlSerializer(typeof(ObservableCollection<Employee>));
-                XmlTextWriter xtw = new XmlTextWriter(writer, new UTF8Encoding(false));
+                XmlTextWriter xtw = new XmlTextWriter(stream, new UTF8Encoding(false));
                 ser.Serialize(xtw, collEmployee);
-                writer = xtw.BaseStream as MemoryStream;
 
-                result = UTF8ByteArrayToString(writer.ToArray());
-                return result;
+                return UTF8ByteArrayToString(stream.ToArray());
             }
             catch (Exception)
             {
@@ -212,8 +209,7 @@ namespace SLDuplexDependency.Web.Duplex
         private string UTF8ByteArrayToString(Byte[] characters)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            string constructedString = encoding.GetString(characters);
-            return (constructedString);
+            return encoding.GetString(characters);
         }
         #endregion
 
